@@ -26,7 +26,7 @@ namespace AspNetDaST.Web {
     public Dictionary<String, String> Action(String scopeID, String name, String arg) {
       Reset();
       InvokeAction(scopeID.Substring(4), name, arg);
-      controllers.Clear();
+      controllers.Clear(); // the render makes its controllers anew, on the data as the action left it
       return RenderScopes(Refreshed.FindAll(path => !Refreshed.Exists(outer => path.StartsWith(outer + "-"))));
     }
 
