@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using AspNetDaST;
 using AspNetDaST.Web;
 using Xunit;
@@ -106,5 +107,17 @@ public class VideoTests {
 
     page.Action("dast", "ShowAddCommentScreen", null);
     Assert.Contains("1. Eve on", page.Action("dast", "CancelComment", null)[Comments]);
+  }
+
+  [Fact]
+  public void CommentsSubmittedAtTheSameTimeAreAllSaved() {
+    DaSTEngine[] pages = new DaSTEngine[8];
+    for (int i = 0; i < pages.Length; i++) {
+      pages[i] = new DaSTEngine(new DetailsPopupController());
+      pages[i].Render();
+      pages[i].Action("dast", "LoadContent", "v3");
+    }
+    Parallel.For(0, pages.Length, i => pages[i].Action("dast", "SubmitComment", "{\"Name\": \"Eve\", \"Rated\": 4, \"Comment\": \"Nice\"}"));
+    Assert.Equal(8, (int)DataLayer.GetVideoItem("v3").GetValue("CommCount"));
   }
 }

@@ -13,16 +13,25 @@ public static class DataLayer
         return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.Combine("App_Data", name));
     }
 
+    // Requests run at the same time: each load, and each change from its load to its save, holds this lock.
+    static readonly Object fileLock = new Object();
+
     static XElement Root(String file)
     {
-        return XDocument.Load(DataFile(file)).Root;
+        lock (fileLock)
+        {
+            return XDocument.Load(DataFile(file)).Root;
+        }
     }
 
     static void Change(String file, Action<XElement> change)
     {
-        XDocument doc = XDocument.Load(DataFile(file));
-        change(doc.Root);
-        doc.Save(DataFile(file));
+        lock (fileLock)
+        {
+            XDocument doc = XDocument.Load(DataFile(file));
+            change(doc.Root);
+            doc.Save(DataFile(file));
+        }
     }
 
     // Tree: the XPath is evaluated against the root element <TreeView>.
