@@ -43,7 +43,7 @@ public class DetailsPopupController : ScopeController {
   void Action_LoadComments(object arg) {
     String videoID = this.ControlPath.Fwd("DetailsContent").Scope.Params.Get<String>("VideoID");
     Object videoItem = DataLayer.GetVideoItem(videoID);
-    int commCount = (int)(Object)videoItem.GetValue("CommCount");
+    int commCount = (int)videoItem.GetValue("CommCount");
     if (commCount > 0) {
       
       this.ControlPath.Fwd("DetailsContent", "CommentsContent").Scope.Refresh();

@@ -41,9 +41,7 @@ public class PagerController : ScopeController {
     }
   }
 
-  void Action_UpdatePagerValues(object arg) {
-    object newValues = arg;
-
+  void Action_UpdatePagerValues(object newValues) {
     int startItemIdx;
     if (DaSTUtils.HasValue(newValues, "StartItemIdx")) startItemIdx = (int)newValues.GetValue("StartItemIdx");
     else startItemIdx = this.ControlPath.Scope.Params.Get<int>("StartItemIdx", 0);
