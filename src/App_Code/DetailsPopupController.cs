@@ -166,7 +166,6 @@ public class DetailsPopupController : ScopeController {
     string category = this.CurrentPath.Scope.Params.Get<String>("VideoCategory");
     int startItemIdx = this.CurrentPath.Rew(1).Fwd("AlikeVideosPager").Scope.Params.Get<int>("StartItemIdx");
     int pageSize = this.CurrentPath.Rew(1).Fwd("AlikeVideosPager").Scope.Params.Get<int>("PageSize");
-    int itemTotalCount = this.CurrentPath.Rew(1).Fwd("AlikeVideosPager").Scope.Params.Get<int>("ItemTotalCount");
 
     Object[] videoItems = DataLayer.GetVideoItems(startItemIdx, pageSize, category);
 
@@ -206,7 +205,6 @@ public class DetailsPopupController : ScopeController {
 
     int startItemIdx = this.CurrentPath.Rew(1).Fwd("CommentsPager").Scope.Params.Get<int>("StartItemIdx");
     int pageSize = this.CurrentPath.Rew(1).Fwd("CommentsPager").Scope.Params.Get<int>("PageSize");
-    int itemTotalCount = this.CurrentPath.Rew(1).Fwd("CommentsPager").Scope.Params.Get<int>("ItemTotalCount");
 
     Object[] comments = DataLayer.GetVideoComments(startItemIdx, pageSize, videoID);
 

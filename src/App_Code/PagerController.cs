@@ -31,7 +31,6 @@ public class PagerController : ScopeController {
   void Action_PrevPage(object arg) {
     int startItemIdx = this.ControlPath.Scope.Params.Get<int>("StartItemIdx");
     int pageSize = this.ControlPath.Scope.Params.Get<int>("PageSize");
-    int itemTotalCount = this.ControlPath.Scope.Params.Get<int>("ItemTotalCount");
 
     if (startItemIdx > 0) {
       startItemIdx -= pageSize;
