@@ -62,10 +62,10 @@ public class DetailsPopupController : ScopeController {
   }
   void Action_SubmitComment(object arg) {
     String videoID = this.ControlPath.Fwd("DetailsContent").Scope.Params.Get<String>("VideoID");
-    var myArg = DaSTUtils.ParseJSON((String)arg);
-    String name = ((String)myArg["Name"]).Trim();
-    int rated = (int)myArg["Rated"];
-    String comment = ((String)myArg["Comment"]).Trim();
+    var commentForm = DaSTUtils.ParseJSON((String)arg);
+    String name = ((String)commentForm["Name"]).Trim();
+    int rated = (int)commentForm["Rated"];
+    String comment = ((String)commentForm["Comment"]).Trim();
     try {
       if (String.IsNullOrEmpty(name)) { throw new Exception("Name is required"); }
       if (name.Length > 50) { throw new Exception("Name cannot exceed 50 chars"); }

@@ -155,10 +155,10 @@ public class FolderNode : ScopeController
                 for (int i = 0; i < folderElem.Elements().Count(); i++)
                 {
                     this.CurrentPath.Scope.Binder.Repeat();
-                    string childElemxPath = string.Format("{0}/*[{1}]", path, (i + 1).ToString());
+                    string childElemXPath = string.Format("{0}/*[{1}]", path, (i + 1).ToString());
                     this.CurrentPath.Fwd(i, "Selector").Scope.Params.Set(
                         "Path", 
-                        childElemxPath);
+                        childElemXPath);
                 }
             }
         });
